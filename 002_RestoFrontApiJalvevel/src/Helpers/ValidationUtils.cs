@@ -46,7 +46,7 @@ namespace Resto.Front.Api.Jalvevel.Helpers
             return regex.Match(refcode).Success;
         }
 
-        public static bool ValidatePhone(string phone)
+        public static bool ValidatePhone(this string phone)
         {
 
             // Because of the "+" after the group, repeated prefixes such as "77" followed by ten
@@ -55,7 +55,7 @@ namespace Resto.Front.Api.Jalvevel.Helpers
             return regex.Match(phone).Success;
         }
 
-        public static bool ValidateCardNumber(string card)
+        public static bool ValidateCardNumber(this string card)
         {
 
             // One to twenty digits; an empty string fails.
@@ -63,7 +63,7 @@ namespace Resto.Front.Api.Jalvevel.Helpers
             return regex.Match(card).Success;
         }
 
-        public static bool ValidateBarcode(string barcode)
+        public static bool ValidateBarcode(this string barcode)
         {
 
             var regex = new Regex(@"^([0-9]){16}$");

@@ -161,9 +161,9 @@ namespace Resto.Front.Api.Jalvevel.UI
         }
 
         /// <summary>
-        /// Blocks the caller until the dialog closes. Arguments go to the view model constructor by
-        /// position, so their order must match it. Any failure, including a missing constructor,
-        /// yields default(TResult).
+        /// Blocks the caller until the dialog closes. The arguments go to the view model constructor
+        /// as its one object[] argument, in the order that it reads them. Any failure yields
+        /// default(TResult).
         /// </summary>
         private TResult InitWindowThread<TViewModel, TView, TResult>(string title = "", params object[] args) 
             where TViewModel : ViewModelBase<TResult>
@@ -181,7 +181,7 @@ namespace Resto.Front.Api.Jalvevel.UI
                         _windows.Add(window);
                     }
 
-                    var model = Activator.CreateInstance(typeof(TViewModel), args) as TViewModel;
+                    var model = Activator.CreateInstance(typeof(TViewModel), new object[] { args }) as TViewModel;
                     model.Title = title;
                     window.DataContext = model;
                     // The handle is created before Topmost and ShowDialog so the window exists

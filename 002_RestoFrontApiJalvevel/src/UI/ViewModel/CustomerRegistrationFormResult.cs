@@ -1,8 +1,5 @@
 using System;
 using Jalvevel.Api.Client;
-using Jalvevel.Api.Client.Models.Customer;
-using Jalvevel.Api.Client.Models.Transaction;
-using Resto.Front.Api.Jalvevel.Extensions;
 using Resto.Front.Api.Jalvevel.UI.ViewModel.Base;
 
 namespace Resto.Front.Api.Jalvevel.UI.ViewModel

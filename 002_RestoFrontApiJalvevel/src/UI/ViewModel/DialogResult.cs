@@ -1,6 +1,4 @@
 using Jalvevel.Api.Client;
-using Jalvevel.Api.Client.Exceptions;
-using Resto.Front.Api.Jalvevel.Extensions;
 using Resto.Front.Api.Jalvevel.UI.ViewModel.Base;
 using System.Runtime.CompilerServices;
 

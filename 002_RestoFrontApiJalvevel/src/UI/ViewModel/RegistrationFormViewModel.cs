@@ -517,8 +517,8 @@ namespace Resto.Front.Api.Jalvevel.UI.ViewModel
             // Index 0 (the empty entry) sends no gender to the service.
             var gender = SelectedGender switch
             {
-                1 => Gender.Male,
-                2 => Gender.Female,
+                1 => Gender.M,
+                2 => Gender.F,
                 _ => (Gender?)null,
             };
 
