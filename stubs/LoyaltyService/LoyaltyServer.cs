@@ -53,6 +53,15 @@ namespace LoyaltyService
 
         public IReadOnlyDictionary<Guid, JsonNode> Nomenclatures => _nomenclatures;
 
+        /// <summary>
+        /// The body of the operation recorded under (externalSystem, id), or null when there is none.
+        /// </summary>
+        public JsonNode RecordedOperation(string externalSystem, string id)
+        {
+            lock (_lock)
+                return _operations.TryGetValue((externalSystem, id), out var operation) ? operation.Request : null;
+        }
+
         public void Dispose() => _listener.Close();
 
         private void Serve()
@@ -265,7 +274,7 @@ namespace LoyaltyService
                 return Validation("bonus_value", "Not enough bonuses on the balance.");
 
             account.Balance += debit ? -value : value;
-            _operations[key] = new Operation { Account = account, Change = debit ? -value : value };
+            _operations[key] = new Operation { Account = account, Change = debit ? -value : value, Request = json };
             return (200, new JsonObject());
         }
 
@@ -316,6 +325,7 @@ namespace LoyaltyService
         {
             public Account Account;
             public decimal Change;
+            public JsonNode Request;
         }
 
         private sealed class Account

@@ -109,11 +109,19 @@ namespace Resto.Front.Api.InMemory
             var stored = Find(order);
             if (stored.Locked)
                 throw new EntityAlreadyInUseException($"Order {order.Id} is in use.");
-            stored.ExternalData[key] = value;
+            lock (stored.ExternalData)
+                stored.ExternalData[key] = value;
         }
 
+        /// <summary>
+        /// Locks the data as AddOrderExternalData does, since the plugin writes it from a worker thread.
+        /// </summary>
         public string TryGetOrderExternalDataByKey(IOrder order, string key)
-            => Find(order).ExternalData.TryGetValue(key, out var value) ? value : null;
+        {
+            var data = Find(order).ExternalData;
+            lock (data)
+                return data.TryGetValue(key, out var value) ? value : null;
+        }
 
         /// <summary>
         /// This host holds no licence for any plugin module, so every registration is refused.
