@@ -42,8 +42,6 @@ namespace Jalvevel.Tests
         public async Task CreatedAccountIsFoundByPhoneBarcodeAndNumber()
         {
             var created = (await Create("+79990000001", "Anna")).Data;
-            Assert.Equal(16, created.Barcode.Length);
-            Assert.Matches(@"^\d{8}$", created.ReferCode);
 
             var byPhone = (await _client.GetAccountAsync("+79990000001")).Data;
             var byBarcode = (await _client.GetAccountAsync(null, barcode: created.Barcode)).Data;

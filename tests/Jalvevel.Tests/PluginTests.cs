@@ -190,11 +190,14 @@ namespace Jalvevel.Tests
 
             // The plugin's constructor resolves the WPF view service, which can't load under Mono, so
             // the menu button's private action runs here on the provider that the constructor builds.
-            typeof(JalvevelPlugin).GetProperty("_serviceProvider", BindingFlags.NonPublic | BindingFlags.Static)
-                .SetValue(null, ServiceConfiguration.ConfigureServices());
             var plugin = FormatterServices.GetUninitializedObject(typeof(JalvevelPlugin));
             var upload = typeof(JalvevelPlugin).GetMethod("UploadProducts", BindingFlags.NonPublic | BindingFlags.Instance);
-            void Press() => upload.Invoke(plugin, new object[] { ((IViewManager)harness.Screen, (IReceiptPrinter)null) });
+            void Press()
+            {
+                typeof(JalvevelPlugin).GetProperty("_serviceProvider", BindingFlags.NonPublic | BindingFlags.Static)
+                    .SetValue(null, ServiceConfiguration.ConfigureServices());
+                upload.Invoke(plugin, new object[] { ((IViewManager)harness.Screen, (IReceiptPrinter)null) });
+            }
 
             Press();
 
@@ -206,8 +209,6 @@ namespace Jalvevel.Tests
             Assert.Equal(soups.Id.ToString(), (string)harness.Server.Nomenclatures[harness.Host.Products[0].Id]["category_uuid"]);
 
             Settings.Default["ApiKey"] = "wrong";
-            typeof(JalvevelPlugin).GetProperty("_serviceProvider", BindingFlags.NonPublic | BindingFlags.Static)
-                .SetValue(null, ServiceConfiguration.ConfigureServices());
             Press();
 
             Assert.Equal("Error: Unauthenticated.", harness.Screen.Shown.Last());
