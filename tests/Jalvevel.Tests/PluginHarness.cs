@@ -78,12 +78,17 @@ namespace Jalvevel.Tests
             => Client.GetAccountAsync(null, clietnId: accountId).Result.Data.BonusUnitBalances[0].Balance;
 
         /// <summary>
+        /// The guest identification step of the payment, answered with the input queued on Screen.
+        /// </summary>
+        public void CollectData() => Processor.CollectData(Order.Id, Payment.Type.Id, Cashier, null, Screen, Payment);
+
+        /// <summary>
         /// The cashier identifies the guest by phone, then picks on the bonus form.
         /// </summary>
         public void AddPayment(string phone, TransactionType pick)
         {
             Screen.Answer(new PhoneInputDialogResult(phone));
-            Processor.CollectData(Order.Id, Payment.Type.Id, Cashier, null, Screen, Payment);
+            CollectData();
             Forms.Pick = pick;
             Processor.OnPaymentAdded(Order, Payment, Cashier, Host, null, Screen, Payment);
         }

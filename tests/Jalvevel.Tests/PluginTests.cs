@@ -38,7 +38,7 @@ namespace Jalvevel.Tests
             {
                 harness.Payment.CustomData = null;
                 harness.Screen.Answer(input);
-                harness.Processor.CollectData(harness.Order.Id, harness.Payment.Type.Id, harness.Cashier, null, harness.Screen, harness.Payment);
+                harness.CollectData();
 
                 var customer = harness.Payment.GetCustomData<Transaction>().Customer;
                 Assert.Equal(guest.Id, customer.Id);
@@ -52,8 +52,7 @@ namespace Jalvevel.Tests
             using var harness = new PluginHarness();
             harness.Screen.Answer(new PhoneInputDialogResult("12345"), new StringInputDialogResult("12a"), new PhoneInputDialogResult("+79990000102"), false, null);
 
-            Assert.Throws<PaymentActionCancelledException>(() =>
-                harness.Processor.CollectData(harness.Order.Id, harness.Payment.Type.Id, harness.Cashier, null, harness.Screen, harness.Payment));
+            Assert.Throws<PaymentActionCancelledException>(harness.CollectData);
 
             Assert.Contains($"Ok: {Name}: Номер телефона не соответствует формату!", harness.Screen.Shown);
             Assert.Contains($"Ok: {Name}: Номер карты не соответствует формату!", harness.Screen.Shown);
@@ -69,7 +68,7 @@ namespace Jalvevel.Tests
             harness.Forms.Registered = new Customer { Id = 77, Name = "New guest" };
             harness.Screen.Answer(new PhoneInputDialogResult("+79990000103"), true);
 
-            harness.Processor.CollectData(harness.Order.Id, harness.Payment.Type.Id, harness.Cashier, null, harness.Screen, harness.Payment);
+            harness.CollectData();
 
             Assert.Equal("+79990000103", harness.Forms.RegistrationPhone);
             Assert.Equal(77, harness.Payment.GetCustomData<Transaction>().Customer.Id);
