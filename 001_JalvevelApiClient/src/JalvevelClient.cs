@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
@@ -81,9 +82,8 @@ internal class JalvevelClient : IJalvevelClient
 
     public Task CreateReferrerByCodeAsync(long accountId, string code, CancellationToken cancellationToken = default)
     {
-        // code is put into the query without escaping, so characters such as & or # would change
-        // the URL.
-        var uri = new Uri($"/program-api/loyalty/account/referrer/code?account_id={accountId}&refer_code={code}", UriKind.Relative);
+        // code is escaped, so characters such as & or # stay part of its value.
+        var uri = new Uri($"/program-api/loyalty/account/referrer/code?account_id={accountId}&refer_code={Uri.EscapeDataString(code)}", UriKind.Relative);
 
         // Sends a POST with no body; the service's success or failure is seen only through the
         // status code.
@@ -228,11 +228,20 @@ internal class JalvevelClient : IJalvevelClient
         if (response.IsSuccessStatusCode) 
             return;
 
-        // Assumes an error body is JSON of the ErrorResponse shape.
-        var errorInfo = body.DeserializeFromJson<ErrorResponse>();
+        // An error body that is empty or not JSON of the ErrorResponse shape, such as a gateway's
+        // error page, leaves the status's reason phrase as the message.
+        ErrorResponse? errorInfo = null;
+        try
+        {
+            errorInfo = body.DeserializeFromJson<ErrorResponse>();
+        }
+        catch (JsonException)
+        {
+        }
+
         // Each validation entry becomes one line, e.g. "[phone] required; invalid", and the lines
         // are joined with CRLF.
-        var message = errorInfo.Validation == null ? errorInfo.Message : string.Join("\r\n", errorInfo.Validation.Select(s => "[" + s.Key + "] " + string.Join("; ", s.Value)).ToArray());
+        var message = errorInfo == null ? response.ReasonPhrase : errorInfo.Validation == null ? errorInfo.Message : string.Join("\r\n", errorInfo.Validation.Select(s => "[" + s.Key + "] " + string.Join("; ", s.Value)).ToArray());
         if (response.StatusCode == HttpStatusCode.NotFound)
             throw new JalvevelNotFoundException(message);
 

@@ -1,5 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using Jalvevel.Api.Client;
 using Jalvevel.Api.Client.Enums;
@@ -147,6 +151,24 @@ namespace Jalvevel.Tests
 
             var wrongKey = await Assert.ThrowsAsync<JalvevelResponseException>(() => CreateClient(_server.BaseAddress, "wrong").GetAccountAsync("+79990000008"));
             Assert.Equal(401, wrongKey.ResponseCode);
+
+            // A gateway in front of the service answers with its own page.
+            var gateway = new TcpListener(IPAddress.Loopback, 0);
+            gateway.Start();
+            var answer = Task.Run(() =>
+            {
+                using var connection = gateway.AcceptTcpClient();
+                var stream = connection.GetStream();
+                var reader = new StreamReader(stream);
+                while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                var page = Encoding.ASCII.GetBytes("HTTP/1.1 502 Bad Gateway\r\nContent-Type: text/html\r\nContent-Length: 24\r\nConnection: close\r\n\r\n<html>Bad Gateway</html>");
+                stream.Write(page, 0, page.Length);
+            });
+            var badGateway = await Assert.ThrowsAsync<JalvevelResponseException>(() => CreateClient($"http://127.0.0.1:{((IPEndPoint)gateway.LocalEndpoint).Port}/", Key).GetAccountAsync("+79990000008"));
+            Assert.Equal(502, badGateway.ResponseCode);
+            Assert.Equal("Bad Gateway", badGateway.Message);
+            await answer;
+            gateway.Stop();
         }
     }
 }
