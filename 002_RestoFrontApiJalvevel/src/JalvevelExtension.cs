@@ -8,11 +8,11 @@ namespace Resto.Front.Api.Jalvevel
     {
         public static BonusCalculationRequest AddOrderPositions(this BonusCalculationRequest request, Guid orderId)
         {
-            // Every item of the order is cast to IOrderProductItem; an item of any other kind
-            // makes the cast throw InvalidCastException.
+            // Only the product items of the order are sent; an item of any other kind is skipped.
             foreach (var x in PluginContext.Operations.GetOrderById(orderId).Items)
             {
-                var s = (Resto.Front.Api.Data.Orders.IOrderProductItem)x;
+                if (!(x is Resto.Front.Api.Data.Orders.IOrderProductItem s))
+                    continue;
                 // Each order line adds one position with its product id, price and amount, in
                 // order-item order.
                 request.AddOrderPosition(s.Product.Id, s.Price, s.Amount);
@@ -30,7 +30,8 @@ namespace Resto.Front.Api.Jalvevel
         {
             foreach (var x in PluginContext.Operations.GetOrderById(orderId).Items)
             {
-                var s = (Resto.Front.Api.Data.Orders.IOrderProductItem)x;
+                if (!(x is Resto.Front.Api.Data.Orders.IOrderProductItem s))
+                    continue;
                 request.AddOrderPosition(s.Product.Id, s.Price, s.Amount);
             }
 

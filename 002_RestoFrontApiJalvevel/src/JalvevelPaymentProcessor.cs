@@ -40,8 +40,8 @@ namespace Resto.Front.Api.Jalvevel
             _pluginSettings = pluginSettings;
             _orderQueues = new BlockingCollection<Transaction>();
             _subscriptions = new CompositeDisposable();
-            // The cheque hook is disposed with the processor. The queue worker is not stopped by
-            // Dispose.
+            // The cheque hook is disposed with the processor, and Dispose ends the queue worker
+            // once it has written what is queued.
             _subscriptions.Add(PluginContext.Notifications.BeforeDoCheque.Subscribe(OnBeforeDoCheque));
             Task.Run(() => OrderQueueProcessor());
         }
@@ -50,6 +50,7 @@ namespace Resto.Front.Api.Jalvevel
         public void Dispose()
         {
             _subscriptions?.Dispose();
+            _orderQueues.CompleteAdding();
         }
 
         #region IPaymentProcessor
@@ -377,8 +378,8 @@ namespace Resto.Front.Api.Jalvevel
         }
 
         /// <summary>
-        /// Fails when no transaction was stored with the payment. The printer argument is not used
-        /// here.
+        /// Fails when no transaction was stored with the payment or the service doesn't delete the
+        /// bonus. The printer argument is not used here.
         /// </summary>
         private void Refund(Guid? orderId, Transaction transaction, IReceiptPrinter printer = null)
         {
@@ -409,6 +410,8 @@ namespace Resto.Front.Api.Jalvevel
             {
                 PluginContext.Operations.AddErrorMessage(e.Message, PaymentSystemName, TimeSpan.FromSeconds(20));
                 PluginContext.Log.Error(e.Message);
+                // The caller must not go on as if the bonus were gone from the server.
+                throw new PaymentActionFailedException(e.Message);
             }
         }
         #endregion
@@ -543,9 +546,8 @@ namespace Resto.Front.Api.Jalvevel
                 PluginContext.Log.Info($"[OrderQueues] запись дополнительной информации в заказ {transaction.OrderId}...");
                 // Retries forever on EntityAlreadyInUseException, waiting one second between
                 // attempts, because the order may still be locked by the edit that queued this
-                // transaction. Any other exception is logged and the loop tries again at once,
-                // with no delay, so a write that fails for good keeps this worker busy and blocks
-                // every queued transaction behind it.
+                // transaction. Any other exception is logged and this transaction is given up, so a
+                // write that fails for good doesn't block the queued transactions behind it.
                 while (true)
                 {
                     try
@@ -569,6 +571,7 @@ namespace Resto.Front.Api.Jalvevel
                     catch (Exception e)
                     {
                         PluginContext.Log.Error($"[OrderQueues] {e.Message}");
+                        break;
                     }
                 }
             }

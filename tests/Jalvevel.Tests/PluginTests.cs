@@ -116,6 +116,14 @@ namespace Jalvevel.Tests
             using var harness = new PluginHarness();
             var guest = harness.Guest("+79990000106", 40m);
             harness.AddPayment("+79990000106", TransactionType.Substract);
+            // The queue can't write to an order that is removed while it is locked; the orders
+            // queued behind it are still written.
+            var gone = new Order { Locked = true };
+            var gonePayment = new PaymentItem { Type = harness.Payment.Type };
+            gonePayment.SetCustomData(harness.Payment.GetCustomData<Transaction>() with { OrderId = gone.Id });
+            harness.Host.Orders.Add(gone);
+            harness.Processor.Pay(0m, gone, gonePayment, Guid.NewGuid(), null, harness.Cashier, harness.Host, null, harness.Screen, gonePayment);
+            harness.Host.Orders.Remove(gone);
 
             harness.Processor.Pay(harness.Payment.Sum, harness.Order, harness.Payment, Guid.NewGuid(), harness.Host.PointsOfSale[0], harness.Cashier, harness.Host, null, harness.Screen, harness.Payment);
 
@@ -131,6 +139,8 @@ namespace Jalvevel.Tests
 
             Assert.Equal(40m, harness.Balance(guest.Id));
             Assert.Null(harness.Server.RecordedOperation(JalvevelPlugin.JalvevelPaymentSystemKey, harness.Order.Id.ToString()));
+            // A second return finds no bonus to delete on the service, and fails.
+            Assert.Throws<PaymentActionFailedException>(() => harness.Processor.ReturnPayment(40m, harness.Order.Id, harness.Payment.Type.Id, Guid.NewGuid(), null, harness.Cashier, null, harness.Screen, harness.Payment));
         }
 
         [Fact]
@@ -154,6 +164,7 @@ namespace Jalvevel.Tests
         {
             using var harness = new PluginHarness();
             var guest = harness.Guest("+79990000108", 0m);
+            harness.Order.OtherItems.Add(new CompoundItem());
             var other = new Order();
             harness.Host.Orders.Add(other);
             harness.Host.PrintCheque(other, harness.Screen);
@@ -211,6 +222,10 @@ namespace Jalvevel.Tests
             Press();
 
             Assert.Equal("Error: Unauthenticated.", harness.Screen.Shown.Last());
+        }
+
+        private sealed class CompoundItem : IOrderItem
+        {
         }
 
         [Fact]

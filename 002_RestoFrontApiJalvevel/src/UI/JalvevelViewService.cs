@@ -33,6 +33,9 @@ namespace Resto.Front.Api.Jalvevel.UI
         [DllImport("user32.dll", EntryPoint = "GetWindowRect")]
         public static extern bool GetWindowRect(HandleRef hwnd, out RECT rectangle);
 
+        [DllImport("user32.dll", EntryPoint = "SetCursorPos")]
+        private static extern bool SetCursorPos(int x, int y);
+
         [DllImport("user32.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
         public static extern void mouse_event(uint dwFlags, uint dx, uint dy, uint cButtons, uint dwExtraInfo);
 
@@ -82,8 +85,9 @@ namespace Resto.Front.Api.Jalvevel.UI
 
         public void LeftMouseClick(int x, int y)
         {
-            // Without the absolute-move flag, mouse_event treats x and y as a relative motion, not
-            // a screen position.
+            // The cursor is moved to the screen position first, since mouse_event without the
+            // absolute-move flag clicks where the cursor is.
+            SetCursorPos(x, y);
             mouse_event(MOUSEEVENTF_LEFTDOWN | MOUSEEVENTF_LEFTUP, (uint)x, (uint)y, 0, 0);
         }
 
@@ -172,9 +176,10 @@ namespace Resto.Front.Api.Jalvevel.UI
             var result = default(TResult);
             var thread = new Thread(() =>
             {
+                Window window = null;
                 try
                 {
-                    var window = GetWindowByClass<TView>();
+                    window = GetWindowByClass<TView>();
                     if (window == null)
                     {
                         window = new TView();
@@ -197,8 +202,11 @@ namespace Resto.Front.Api.Jalvevel.UI
                     // A cancelled or closed dialog returns default, not the model's result.
                     result = window.DialogResult == true ? model.Result.Value : default(TResult);
                 }
-                catch (Exception) 
+                catch (Exception e) 
                 {
+                    // The window is dropped, so the next dialog of its type makes a new one.
+                    _windows.Remove(window);
+                    PluginContext.Log.Error(e.Message);
                     result = default(TResult);
                 }
             });

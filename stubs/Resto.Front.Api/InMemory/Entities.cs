@@ -18,6 +18,11 @@ namespace Resto.Front.Api.InMemory
 
         public List<OrderProductItem> ProductItems { get; } = new List<OrderProductItem>();
 
+        /// <summary>
+        /// The order's items of other kinds than products, such as compound items.
+        /// </summary>
+        public List<IOrderItem> OtherItems { get; } = new List<IOrderItem>();
+
         public List<DiscountItem> DiscountItems { get; } = new List<DiscountItem>();
 
         public List<PaymentItem> PaymentItems { get; } = new List<PaymentItem>();
@@ -29,7 +34,7 @@ namespace Resto.Front.Api.InMemory
         /// </summary>
         public bool Locked { get; set; }
 
-        public IReadOnlyList<IOrderItem> Items => ProductItems;
+        public IReadOnlyList<IOrderItem> Items => ProductItems.Concat(OtherItems).ToList();
 
         /// <summary>
         /// The items' sum less the discounts.

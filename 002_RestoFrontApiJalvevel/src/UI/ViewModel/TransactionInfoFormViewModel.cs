@@ -68,7 +68,7 @@ namespace Resto.Front.Api.Jalvevel.UI.ViewModel
             }
 
             // если реферер выбран (рефер существует)
-            var _refererExists = !string.IsNullOrWhiteSpace(_customer.RefererName);
+            var _refererExists = !string.IsNullOrWhiteSpace(_customer?.RefererName);
             // Exactly one of the two is true: the referrer name is shown once it exists, otherwise
             // the button for entering a code is shown.
             RefererButtonVisibility = !_refererExists;

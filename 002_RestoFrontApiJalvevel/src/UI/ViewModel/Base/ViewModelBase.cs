@@ -45,7 +45,8 @@ namespace Resto.Front.Api.Jalvevel.UI.ViewModel.Base
                 {
                     // Closing through this command marks the dialog as cancelled and leaves Result
                     // unset.
-                    wnd.DialogResult = false;
+                    if (wnd != null)
+                        wnd.DialogResult = false;
                     wnd?.Close();
                 }));
             }
