@@ -81,8 +81,8 @@ namespace Jalvevel.Api.Client
         /// <param name="phone">Телефон</param>
         /// <param name="barcode">Код карты</param>
         /// <param name="cardNumber">Номер карты</param>
-        /// <param name="clietnId">Идентификатор клиента</param>
+        /// <param name="clientId">Идентификатор клиента</param>
         /// <param name="cancellationToken">Токен отмены задачи</param>
-        Task<AccountResponse> GetAccountAsync(string phone, string barcode = null, string cardNumber= null, long? clietnId = null, bool withSegments = true, CancellationToken cancellationToken = default);
+        Task<AccountResponse> GetAccountAsync(string phone, string barcode = null, string cardNumber = null, long? clientId = null, bool withSegments = true, CancellationToken cancellationToken = default);
     }
 }

@@ -26,12 +26,12 @@ public static class JalvevelClientDependencyInjection
     /// <summary>
     /// host must be an absolute URI, or the Uri constructor throws when the client is created.
     /// </summary>
-    public static IServiceCollection AddJalvevelClient(this IServiceCollection services, string host, string apikey)
+    public static IServiceCollection AddJalvevelClient(this IServiceCollection services, string host, string apiKey)
     {
         services.AddHttpClient<IJalvevelClient, JalvevelClient>(client =>
         {
-            client.BaseAddress = new System.Uri(host);
-            client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", apikey);
+            client.BaseAddress = new Uri(host);
+            client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", apiKey);
         });
 
         return services;
@@ -51,21 +51,20 @@ internal class JalvevelClient : IJalvevelClient
     /// Only non-blank criteria are sent; with every criterion empty and withSegments false the
     /// query is empty.
     /// </summary>
-    public async Task<AccountResponse> GetAccountAsync(string phone, string? barcode = null, string? cardNumber = null, long? clietnId = null, bool withSegments = true, CancellationToken cancellationToken = default)
+    public async Task<AccountResponse> GetAccountAsync(string phone, string? barcode = null, string? cardNumber = null, long? clientId = null, bool withSegments = true, CancellationToken cancellationToken = default)
     {
         var query = HttpUtility.ParseQueryString(string.Empty);
         if (!string.IsNullOrWhiteSpace(phone)) query.Add("phone", phone);
         if (!string.IsNullOrWhiteSpace(barcode)) query.Add("barcode", barcode);
         if (!string.IsNullOrWhiteSpace(cardNumber)) query.Add("number", cardNumber);
-        if (clietnId.HasValue) query.Add("id", clietnId.ToString());
+        if (clientId.HasValue) query.Add("id", clientId.ToString());
         // The segments are requested through the indexed "with[0]" form.
         if (withSegments) query.Add("with[0]", "segments");
 
         // The relative path is resolved against the base address set at registration.
         var uri = new Uri("/program-api/loyalty/account?" + query, UriKind.Relative);
 
-        var result = await GetAsync<AccountResponse>(uri, cancellationToken).ConfigureAwait(false);
-        return result;
+        return await GetAsync<AccountResponse>(uri, cancellationToken).ConfigureAwait(false);
     }
 
     public Task<Response<AccountCreateResponse>> CreateAccountAsync(AccountCreateRequest request, CancellationToken cancellationToken = default)
@@ -131,7 +130,7 @@ internal class JalvevelClient : IJalvevelClient
     }
 
     /// <summary>
-    /// Nothing in the client shown here calls this method.
+    /// Nothing in the client calls this method.
     /// </summary>
     private void ValidateConfiguration()
     {
@@ -175,8 +174,8 @@ internal class JalvevelClient : IJalvevelClient
             response = await _httpClient.PostAsync(uri, null, cancellationToken).ConfigureAwait(false);
 
         // The body is read before the status check so that an error message can be built from it.
-        var responceBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-        ThrowExceptionIfNotSuccessStatus(response, responceBody);
+        var responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+        ThrowExceptionIfNotSuccessStatus(response, responseBody);
     }
 
     private async Task DeleteAsync<T>(Uri uri, T? body, CancellationToken cancellationToken = default)
@@ -192,8 +191,8 @@ internal class JalvevelClient : IJalvevelClient
         else
             response = await _httpClient.DeleteAsync(uri, cancellationToken).ConfigureAwait(false);
 
-        var responceBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-        ThrowExceptionIfNotSuccessStatus(response, responceBody);
+        var responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+        ThrowExceptionIfNotSuccessStatus(response, responseBody);
     }
 
     private async Task<TResult> PutAsync<TResult, T>(Uri uri, T body, CancellationToken cancellationToken = default) 

@@ -3,7 +3,7 @@ using System;
 namespace Jalvevel.Api.Client;
 
 /// <summary>
-/// Nothing in the client shown here throws this type.
+/// The client never throws this type; the plugin throws it for input that fails its checks.
 /// </summary>
 [Serializable]
 public class JalvevelValidationException : Exception

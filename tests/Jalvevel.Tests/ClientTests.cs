@@ -37,7 +37,7 @@ namespace Jalvevel.Tests
             => _client.CreateAccountAsync(new AccountCreateRequest { Phone = phone, Name = name, Email = name + "@mail.test", Gender = Gender.F, ReferCode = referCode });
 
         private async Task<decimal> Balance(long id)
-            => (await _client.GetAccountAsync(null, clietnId: id)).Data.BonusUnitBalances.Single().Balance;
+            => (await _client.GetAccountAsync(null, clientId: id)).Data.BonusUnitBalances.Single().Balance;
 
         private static BonusCreateRequest Operation(string id, long accountId)
             => BonusCreateRequest.Create(id, accountId, "TEST").SetStore("1", "Store").SetOperator("2", "Cashier");

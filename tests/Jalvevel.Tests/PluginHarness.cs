@@ -75,7 +75,7 @@ namespace Jalvevel.Tests
         }
 
         public decimal Balance(long accountId)
-            => Client.GetAccountAsync(null, clietnId: accountId).Result.Data.BonusUnitBalances[0].Balance;
+            => Client.GetAccountAsync(null, clientId: accountId).Result.Data.BonusUnitBalances[0].Balance;
 
         /// <summary>
         /// The guest identification step of the payment, answered with the input queued on Screen.
