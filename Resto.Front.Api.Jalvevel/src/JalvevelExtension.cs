@@ -9,13 +9,13 @@ namespace Resto.Front.Api.Jalvevel
         public static BonusCalculationRequest AddOrderPositions(this BonusCalculationRequest request, Guid orderId)
         {
             // Only the product items of the order are sent; an item of any other kind is skipped.
-            foreach (var x in PluginContext.Operations.GetOrderById(orderId).Items)
+            foreach (var item in PluginContext.Operations.GetOrderById(orderId).Items)
             {
-                if (!(x is Resto.Front.Api.Data.Orders.IOrderProductItem s))
+                if (!(item is IOrderProductItem productItem))
                     continue;
                 // Each order line adds one position with its product id, price and amount, in
                 // order-item order.
-                request.AddOrderPosition(s.Product.Id, s.Price, s.Amount);
+                request.AddOrderPosition(productItem.Product.Id, productItem.Price, productItem.Amount);
             }
 
             // Returns the same request so calls can be chained.
@@ -28,11 +28,11 @@ namespace Resto.Front.Api.Jalvevel
         /// </summary>
         public static BonusCreateRequest AddOrderPositions(this BonusCreateRequest request, Guid orderId)
         {
-            foreach (var x in PluginContext.Operations.GetOrderById(orderId).Items)
+            foreach (var item in PluginContext.Operations.GetOrderById(orderId).Items)
             {
-                if (!(x is Resto.Front.Api.Data.Orders.IOrderProductItem s))
+                if (!(item is IOrderProductItem productItem))
                     continue;
-                request.AddOrderPosition(s.Product.Id, s.Price, s.Amount);
+                request.AddOrderPosition(productItem.Product.Id, productItem.Price, productItem.Amount);
             }
 
             return request;

@@ -133,7 +133,7 @@ namespace Resto.Front.Api.Jalvevel
                     if (customer == null)
                     {
                         if (!viewManager.ShowYesNoPopup("Выберите действие",
-                            $"Клиент не найден.\r\nНажмите “Да” для регистрации клиента.\r\nНажмите “Нет” для продолжения поиска."))
+                            "Клиент не найден.\r\nНажмите “Да” для регистрации клиента.\r\nНажмите “Нет” для продолжения поиска."))
                         {
                             continue;
                         }
@@ -185,7 +185,7 @@ namespace Resto.Front.Api.Jalvevel
             Refund(orderId, transaction, printer);
         }
 
-        public void OnPaymentAdded(IOrder order, IPaymentItem paymentItem, IUser cashier, IOperationService operationService, IReceiptPrinter printer, Resto.Front.Api.UI.IViewManager viewManager, IPaymentDataContext context)
+        public void OnPaymentAdded(IOrder order, IPaymentItem paymentItem, IUser cashier, IOperationService operationService, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context)
         {
             var credentials = operationService.GetCredentials();
             try
@@ -391,7 +391,7 @@ namespace Resto.Front.Api.Jalvevel
 
             try
             {
-                var request = new global::Jalvevel.Api.Client.DeleteRequest
+                var request = new DeleteRequest
                 {
                     // The server transaction is found by the order id and the system key, in the
                     // same way it was created in Pay and OnBeforeDoCheque. A transaction with no
@@ -402,7 +402,7 @@ namespace Resto.Front.Api.Jalvevel
 
                 _jalvevelClient.BonusDeleteAsync(request).GetAwaiter().GetResult();
                 transaction.IsRefunded = true;
-                var msg = $"Возврат транзакции на сумму проведен успешно!";
+                var msg = "Возврат транзакции на сумму проведен успешно!";
                 PluginContext.Log.Info(msg);
                 PluginContext.Operations.AddNotificationMessage(msg, PaymentSystemName, TimeSpan.FromSeconds(20));
             }

@@ -58,7 +58,7 @@ namespace Resto.Front.Api.Jalvevel
             }
             catch (LicenseRestrictionException ex)
             {
-                PluginContext.Log.Warn($"{ex.Message}");
+                PluginContext.Log.Warn(ex.Message);
                 return;
             }
             catch (PaymentSystemRegistrationException e)
@@ -89,16 +89,16 @@ namespace Resto.Front.Api.Jalvevel
                 var jalvevelClient = _serviceProvider.GetRequiredService<IJalvevelClient>();
                 action.viewManager.ChangeProgressBarMessage("Выгрузка групп товаров...");
                 var productGroups = PluginContext.Operations.GetProductGroups();
-                var productGroupsBatch = productGroups.Chunk(batchSize);
+                var productGroupBatches = productGroups.Chunk(batchSize);
                 int i = 1;
-                foreach (var itemS in productGroupsBatch)
+                foreach (var productGroupBatch in productGroupBatches)
                 {
                     // The Count() call re-enumerates the chunked sequence on every pass.
-                    action.viewManager.ChangeProgressBarMessage($"Выгрузка категорий товаров. Пакет: {i} из {productGroupsBatch.Count()}...");
+                    action.viewManager.ChangeProgressBarMessage($"Выгрузка категорий товаров. Пакет: {i} из {productGroupBatches.Count()}...");
 
                     var nomenclatureCategoryRequest = new NomenclatureCategoryImportRequest
                     {
-                        Categories = itemS.Select(s => new global::Jalvevel.Api.Client.Models.Nomenclature.Category
+                        Categories = productGroupBatch.Select(s => new Category
                         {
                             Name = s.Name,
                             ParentCategoryUuid = PluginContext.Operations.TryGetParentByProductGroup(s)?.Id,
@@ -114,16 +114,16 @@ namespace Resto.Front.Api.Jalvevel
 
                 action.viewManager.ChangeProgressBarMessage("Выгрузка товаров...");
                 var products = PluginContext.Operations.GetActiveProducts();
-                var productsBatch = products.Chunk(batchSize);
-                action.viewManager.ChangeProgressBarMessage($"Будет отправлено пакетов: {productsBatch.Count()}\r\nЗаписей в пакете: {batchSize}");
+                var productBatches = products.Chunk(batchSize);
+                action.viewManager.ChangeProgressBarMessage($"Будет отправлено пакетов: {productBatches.Count()}\r\nЗаписей в пакете: {batchSize}");
                 i = 1;
-                foreach (var item in productsBatch)
+                foreach (var productBatch in productBatches)
                 {
-                    action.viewManager.ChangeProgressBarMessage($"Выгрузка товаров. Пакет: {i} из {productsBatch.Count()}...");
+                    action.viewManager.ChangeProgressBarMessage($"Выгрузка товаров. Пакет: {i} из {productBatches.Count()}...");
 
                     var nomenclatureRequest = new NomenclatureImportRequest
                     {
-                        Nomenclatures = item.Select(s => new global::Jalvevel.Api.Client.Models.Nomenclature.Nomenclature
+                        Nomenclatures = productBatch.Select(s => new Nomenclature
                         {
                             // Null when the product has no parent group.
                             CategoryUuid = PluginContext.Operations.TryGetParentByProduct(s)?.Id,

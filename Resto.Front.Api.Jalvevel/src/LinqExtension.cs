@@ -11,8 +11,8 @@ namespace Resto.Front.Api.Jalvevel
         /// </summary>
         public static IEnumerable<IEnumerable<T>> Chunk<T>(this IEnumerable<T> items, int maxItems)
         {
-            return items.Select((item, inx) => new { item = item, inx = inx })
-                .GroupBy(x => x.inx / maxItems)
+            return items.Select((item, index) => new { item, index })
+                .GroupBy(x => x.index / maxItems)
                 .Select(g => g.Select(x => x.item));
         }
     }

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Text;
 using System.Xml.Serialization;
 
 namespace Resto.Front.Api.Jalvevel
@@ -15,13 +14,10 @@ namespace Resto.Front.Api.Jalvevel
             using (var textWriter = new StringWriter())
             {
                 xmlSerializer.Serialize(textWriter, obj);
-                // The text comes from a StringWriter, so the XML declaration states UTF-16
-                // whatever the field below holds.
+                // The text comes from a StringWriter, so the XML declaration states UTF-16.
                 return textWriter.ToString();
             }
         }
-        
-        private static readonly Encoding _encoding = Encoding.UTF8;
         
         /// <summary>
         /// Throws InvalidOperationException when the XML does not match TDto.
@@ -30,9 +26,9 @@ namespace Resto.Front.Api.Jalvevel
         {
             var xmlSerializer = new XmlSerializer(typeof(TDto));
             
-            using (var textWriter = new StringReader(xml))
+            using (var textReader = new StringReader(xml))
             {
-                return (TDto)xmlSerializer.Deserialize(textWriter);
+                return (TDto)xmlSerializer.Deserialize(textReader);
             }
         }
 

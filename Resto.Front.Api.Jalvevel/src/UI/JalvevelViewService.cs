@@ -150,18 +150,14 @@ namespace Resto.Front.Api.Jalvevel.UI
 
         public Customer ShowRegistrationForm(IViewManager viewManager, string phone = "")
         {
-            var result = InitWindowThread<RegistrationFormViewModel, RegistrationForm, Customer>(
+            return InitWindowThread<RegistrationFormViewModel, RegistrationForm, Customer>(
                 "Регистрация клиента", this, viewManager, phone, null, _jalvevelClient, false);
-
-            return result;
         }
 
         public Transaction ShowTransactionForm(IViewManager viewManager, Customer customer, DiscountCalculate discountCalculate)
         {
-            var result = InitWindowThread<TransactionInfoFormViewModel, TransactionInfoForm, Transaction>(
+            return InitWindowThread<TransactionInfoFormViewModel, TransactionInfoForm, Transaction>(
                 string.Empty, this, viewManager, customer, discountCalculate, _jalvevelClient);
-
-            return result;
         }
 
         /// <summary>
@@ -194,8 +190,7 @@ namespace Resto.Front.Api.Jalvevel.UI
                     window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     window.ShowActivated = true;
 
-                    var wnd = new WindowInteropHelper(window);
-                    wnd.EnsureHandle();
+                    new WindowInteropHelper(window).EnsureHandle();
                     window.Topmost = true;
                     window.ShowDialog();
                     _windows.Remove(window);                   

@@ -502,7 +502,7 @@ namespace Resto.Front.Api.Jalvevel.UI.ViewModel
             var res = result != null ? ((StringInputDialogResult)result).Result : null;
             if(res != null && validation != null)
             {
-                if(!validation.Invoke(res.ToString()))
+                if(!validation.Invoke(res))
                 {
                     _viewManager.ShowOkPopup("JalveVel", errorMessage);
                     res = null; // скидываем результат, т.к. валидация некорректна. 

@@ -68,11 +68,11 @@ namespace Resto.Front.Api.Jalvevel.UI.ViewModel
             }
 
             // если реферер выбран (рефер существует)
-            var _refererExists = !string.IsNullOrWhiteSpace(_customer?.RefererName);
+            var refererExists = !string.IsNullOrWhiteSpace(_customer?.RefererName);
             // Exactly one of the two is true: the referrer name is shown once it exists, otherwise
             // the button for entering a code is shown.
-            RefererButtonVisibility = !_refererExists;
-            RefererVisibility = _refererExists;
+            RefererButtonVisibility = !refererExists;
+            RefererVisibility = refererExists;
         }
 
         #region Public Properties
@@ -125,7 +125,7 @@ namespace Resto.Front.Api.Jalvevel.UI.ViewModel
             var res = result != null ? ((StringInputDialogResult)result).Result : null;
             if (res != null && validation != null)
             {
-                if (!validation.Invoke(res.ToString()))
+                if (!validation.Invoke(res))
                 {
                     _viewManager.ShowOkPopup("JalveVel", errorMessage);
                     res = null; // скидываем результат, т.к. валидация некорректна. 
@@ -164,7 +164,7 @@ namespace Resto.Front.Api.Jalvevel.UI.ViewModel
                             _viewManager.ChangeProgressBarMessage("Ожидание ответа от сервера...");
                             // Blocking calls on the UI thread; the dialog stays frozen until the
                             // loyalty service answers or throws.
-                            _jalvevelClient.CreateReferrerByCodeAsync(_customer.Id, refCode.ToString()).GetAwaiter().GetResult();
+                            _jalvevelClient.CreateReferrerByCodeAsync(_customer.Id, refCode).GetAwaiter().GetResult();
                             // The account is reloaded after linking the code, because the
                             // referrer's name comes only from the server's account data.
                             var acc = _jalvevelClient.GetAccountAsync(this.Customer.Phone, null, null, null, true).GetAwaiter().GetResult();
@@ -208,9 +208,8 @@ namespace Resto.Front.Api.Jalvevel.UI.ViewModel
                     wnd.Topmost = false;
 
                     var result = _jalvevelViewService.ShowUpdateCustomerForm(_viewManager, this.Customer);
-                    // The Customer type of the result makes the type test redundant; only the null
-                    // check decides whether anything changed.
-                    if(result != null && result is Customer)
+                    // A null result means the form was cancelled and nothing changed.
+                    if(result != null)
                     {
                         this.Customer = result;
 

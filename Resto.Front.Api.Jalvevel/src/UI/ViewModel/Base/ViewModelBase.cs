@@ -53,7 +53,7 @@ namespace Resto.Front.Api.Jalvevel.UI.ViewModel.Base
         }
         #endregion
         
-        #region Public Properies
+        #region Public Properties
 
         public DialogResult<TResult> Result { get; protected set; }
 
